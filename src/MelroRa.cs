@@ -137,7 +137,7 @@ namespace MelroRa
             }
 
             Google.Apis.Requests.ClientServiceRequest<Calendar> request;
-            var initializer = new Google.Apis.Auth.OAuth2.ServiceAccountCredential.Initializer(jsonParams.ClientEmail);
+            var initializer = new Google.Apis.Auth.OAuth2.ServiceAccountCredential.Initializer(jsonParams.ClientEmail, jsonParams.TokenUri);
             initializer.Scopes = new[] { CalendarService.Scope.Calendar };
             // Only ClientEmail and PrivateKey from the JSON file are used; the scope grants full
             // calendar access.

@@ -95,8 +95,6 @@ namespace Google.Apis.Calendar.v3.Data
 {
     public class Calendar
     {
-        [JsonProperty("id")] public string Id { get; set; }
-        [JsonProperty("summary")] public string Summary { get; set; }
     }
 
     public class Event
@@ -110,6 +108,14 @@ namespace Google.Apis.Calendar.v3.Data
 
     public class EventDateTime
     {
-        [JsonProperty("dateTime")] public DateTime? DateTime { get; set; }
+        [JsonProperty("dateTime")] private string dateTime;
+
+        // Read as the machine's local time, whatever UTC offset the server writes.
+        [JsonIgnore]
+        public DateTime? DateTime
+        {
+            get => Utilities.GetDateTimeFromString(dateTime);
+            set => dateTime = Utilities.GetStringFromDateTime(value);
+        }
     }
 }
