@@ -58,9 +58,9 @@ namespace MelroRa
                 }
                 catch (Exception e)
                 {
-                    // A missing event is detected only by "404" in the exception text. An update
+                    // A missing event is detected by the NotFound status code. An update
                     // of an unknown id then becomes an insert that keeps the caller's id.
-                    if (e.Message.Contains("404")) // le calendrier ne contient pas l'ID
+                    if ((e as Google.GoogleApiException)?.HttpStatusCode == System.Net.HttpStatusCode.NotFound) // le calendrier ne contient pas l'ID
                     {
                         try
                         {
@@ -98,7 +98,7 @@ namespace MelroRa
             {
                 // Not found returns null while errorMessage stays null. Callers tell "absent" from
                 // "error" by checking errorMessage.
-                if (xe.Message.Contains("404")) return null; // le calendrier ne contient pas l'ID
+                if ((xe as Google.GoogleApiException)?.HttpStatusCode == System.Net.HttpStatusCode.NotFound) return null; // le calendrier ne contient pas l'ID
                 errorMessage = "Sélection entrée calendrier Google : " + xe.Message + (xe.InnerException != null ? "\r\n" + xe.InnerException.Message : "");
                 return null;
             }

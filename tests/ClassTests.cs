@@ -52,6 +52,16 @@ public class ClassTests : IClassFixture<CalendarServer>
     }
 
     [Fact]
+    public void UnknownIdIsAbsentUntilAnEventIsInsertedUnderIt()
+    {
+        string id = Guid.NewGuid().ToString("N");
+        Assert.Null(Class.GetEvent(Key, Calendar, id, out string errorMessage));
+        Assert.Null(errorMessage);
+        Assert.True(Class.InsertOrUpdateEvent(Key, Calendar, NewDescriptor(id), out errorMessage), errorMessage);
+        Assert.Equal(id, Class.GetEvent(Key, Calendar, id, out _).Id);
+    }
+
+    [Fact]
     public void InvalidIdIsRefused()
     {
         Assert.False(Class.InsertOrUpdateEvent(Key, Calendar, NewDescriptor("ab-12"), out string errorMessage));
