@@ -139,7 +139,7 @@ namespace MelroRa
             Google.Apis.Requests.ClientServiceRequest<Calendar> request;
             var initializer = new Google.Apis.Auth.OAuth2.ServiceAccountCredential.Initializer(jsonParams.ClientEmail, jsonParams.TokenUri);
             initializer.Scopes = new[] { CalendarService.Scope.Calendar };
-            // Only ClientEmail and PrivateKey from the JSON file are used; the scope grants full
+            // Only ClientEmail, PrivateKey and TokenUri from the JSON file are used; the scope grants full
             // calendar access.
             Google.Apis.Auth.OAuth2.ServiceAccountCredential credential = new Google.Apis.Auth.OAuth2.ServiceAccountCredential(initializer.FromPrivateKey(jsonParams.PrivateKey));
             CalendarService calendarService;
