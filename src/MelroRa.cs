@@ -15,7 +15,7 @@ namespace MelroRa
         public static bool InsertOrUpdateEvent(string jsonCredentialsFile, string calendarId, EventDescriptor descriptor, out string errorMessage)
         {
             // On failure, errorMessage has already been filled in by getCalendarService.
-            CalendarService calendarService = getCalendarService(jsonCredentialsFile, calendarId, out errorMessage);
+            using CalendarService calendarService = getCalendarService(jsonCredentialsFile, calendarId, out errorMessage);
             if (calendarService == null) return false;
 
             // An empty or blank Id means "create new"; a supplied Id must pass IsIdValid.
@@ -85,7 +85,7 @@ namespace MelroRa
         /// <summary>Retourne NULL si ERREUR ou eventId introuvable (placer un point d'arrêt ici en examinant errorMessage)</summary>
         public static EventDescriptor GetEvent(string jsonCredentialsFile, string calendarId, string eventId, out string errorMessage)
         {
-            CalendarService calendarService = getCalendarService(jsonCredentialsFile, calendarId, out errorMessage);
+            using CalendarService calendarService = getCalendarService(jsonCredentialsFile, calendarId, out errorMessage);
             if (calendarService == null) return null;
 
             Event e;
@@ -141,7 +141,16 @@ namespace MelroRa
             initializer.Scopes = new[] { CalendarService.Scope.Calendar };
             // Only ClientEmail, PrivateKey and TokenUri from the JSON file are used; the scope grants full
             // calendar access.
-            Google.Apis.Auth.OAuth2.ServiceAccountCredential credential = new Google.Apis.Auth.OAuth2.ServiceAccountCredential(initializer.FromPrivateKey(jsonParams.PrivateKey));
+            Google.Apis.Auth.OAuth2.ServiceAccountCredential credential;
+            try
+            {
+                credential = new Google.Apis.Auth.OAuth2.ServiceAccountCredential(initializer.FromPrivateKey(jsonParams.PrivateKey));
+            }
+            catch (Exception e)
+            {
+                errorMessage = "Lecture de " + jsonCredentialsFile + " : " + e.Message + (e.InnerException != null ? "\r\n" + e.InnerException.Message : "");
+                return null;
+            }
             CalendarService calendarService;
             try
             {
@@ -166,6 +175,7 @@ namespace MelroRa
             }
             catch (Exception e)
             {
+                calendarService.Dispose();
                 errorMessage = "Sélection du calendrier Google " + calendarId + " : " + e.Message + (e.InnerException != null ? "\r\n" + e.InnerException.Message : "");
                 return null;
             }

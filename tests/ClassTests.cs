@@ -69,10 +69,13 @@ public class ClassTests : IClassFixture<CalendarServer>
     }
 
     [Fact]
-    public void MissingKeyFileAndUnknownCalendarAreReported()
+    public void MissingOrMalformedKeyAndUnknownCalendarAreReported()
     {
         Assert.Null(Class.GetEvent("absent.json", Calendar, "abc12", out string errorMessage));
         Assert.StartsWith("Fichier non trouvé", errorMessage);
+        System.IO.File.WriteAllText(AppContext.BaseDirectory + "Other/bad.json", "{\"private_key\":\"x\"}");
+        Assert.False(Class.InsertOrUpdateEvent("bad.json", Calendar, NewDescriptor(""), out errorMessage));
+        Assert.StartsWith("Lecture de bad.json", errorMessage);
         Assert.False(Class.InsertOrUpdateEvent(Key, "autre", NewDescriptor(""), out errorMessage));
         Assert.StartsWith("Sélection du calendrier Google autre", errorMessage);
     }
