@@ -91,8 +91,7 @@ namespace MelroRa
             Event e;
             try
             {
-                var request = calendarService.Events.Get(calendarId, eventId);
-                e = request.Execute();
+                e = calendarService.Events.Get(calendarId, eventId).Execute();
             }
             catch (Exception xe)
             {
@@ -136,7 +135,6 @@ namespace MelroRa
                 return null;
             }
 
-            Google.Apis.Requests.ClientServiceRequest<Calendar> request;
             var initializer = new Google.Apis.Auth.OAuth2.ServiceAccountCredential.Initializer(jsonParams.ClientEmail, jsonParams.TokenUri);
             initializer.Scopes = new[] { CalendarService.Scope.Calendar };
             // Only ClientEmail, PrivateKey and TokenUri from the JSON file are used; the scope grants full
@@ -170,8 +168,7 @@ namespace MelroRa
             {
                 // The calendar is fetched once as a reachability and permission test. Every public
                 // call therefore costs one extra request before its own.
-                request = calendarService.Calendars.Get(calendarId);
-                Calendar testCalendar = request.Execute();
+                calendarService.Calendars.Get(calendarId).Execute();
             }
             catch (Exception e)
             {
